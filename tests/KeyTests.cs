@@ -28,13 +28,13 @@ public class KeyTests
     public void WindowIsTopmostFromStartUntilF1AndAfterQuitNoLonger()
     {
         using var play = new Play();
-        Assert.True(Play.Topmost);
+        Assert.True(User32.Topmost);
         play.Input("F1");
         Assert.Contains("窗口已取消置顶", play.Log);
-        Assert.False(Play.Topmost);
+        Assert.False(User32.Topmost);
         play.Input("F1");
-        Assert.True(Play.Topmost);
+        Assert.True(User32.Topmost);
         play.Input("quit");
-        Assert.False(Play.Topmost);
+        Assert.False(User32.Topmost);
     }
 }

@@ -55,9 +55,16 @@ public sealed class Play : IDisposable
         Player.Quit();
         Console.SetOut(console);
     }
+}
 
-    // The user32 stand-in's window, read as Windows would.
-    [DllImport("user32.dll")] static extern IntPtr GetForegroundWindow();
-    [DllImport("user32.dll")] static extern int GetWindowLong(IntPtr hWnd, int nIndex);
-    public static bool Topmost => (GetWindowLong(GetForegroundWindow(), -20) & 0x8) != 0;
+// The user32 stand-in's window, read and changed as the algorithm app would through Windows.
+public static class User32
+{
+    public const int GwlStyle = -16, GwlExStyle = -20;
+    [DllImport("user32.dll")] public static extern nint GetForegroundWindow();
+    [DllImport("user32.dll")] public static extern int GetWindowLong(nint hWnd, int nIndex);
+    [DllImport("user32.dll")] public static extern int SetWindowLong(nint hWnd, int nIndex, int dwNewLong);
+    [DllImport("user32.dll")] public static extern nint SetParent(nint hWndChild, nint hWndNewParent);
+    [DllImport("user32.dll")] public static extern bool ShowWindow(nint hWnd, int nCmdShow);
+    public static bool Topmost => (GetWindowLong(GetForegroundWindow(), GwlExStyle) & 0x8) != 0;
 }
