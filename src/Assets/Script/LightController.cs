@@ -200,7 +200,7 @@ public class LightController : BaseDeviceController
             }
         }
 
-        UpdateStatus($"筒灯组{(areSpotLightsOn ? "开启" : "关闭")}");
+        UpdateStatus($"筒灯组{(targetState ? "开启" : "关闭")}");
     }
     
     
@@ -253,20 +253,20 @@ public class LightController : BaseDeviceController
                 case "toggle_spot_lights_1":
                     ToggleSpotLights(0);
                     success = true;
-                    message = $"筒灯组1已{(areSpotLightsOn ? "开启" : "关闭")}";
+                    message = $"筒灯组1已{(isLight_1_On ? "开启" : "关闭")}";
 
                     break;
 
                 case "toggle_spot_lights_2":
                     ToggleSpotLights(1);
                     success = true;
-                    message = $"筒灯组2已{(areSpotLightsOn ? "开启" : "关闭")}";
+                    message = $"筒灯组2已{(isLight_2_On ? "开启" : "关闭")}";
                     break;
 
                 case "toggle_spot_lights_34":
                     ToggleSpotLights(3);
                     success = true;
-                    message = $"筒灯组34已{(areSpotLightsOn ? "开启" : "关闭")}";
+                    message = $"筒灯组34已{(isLight_3_On ? "开启" : "关闭")}";
 
                     break;
 
