@@ -1,9 +1,32 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
 public class LightTests
 {
-    static string Data(string data) => $"{{\"msg\":\"ipc_algorithm_test\",\"result_args\":{{\"data\":\"{data}\"}}}}";
+    static Light Lamp(string name) => Play.Find<LightController>().downlightsMainParent.Find(name).gameObject.GetComponentInChildren<Light>(true);
+    static Material Slot(string name, int slot) => Play.Find<LightController>().downlightsMainParent.Find(name).GetComponent<Renderer>().sharedMaterials[slot];
+
+    [Fact]
+    public void EachLampTogglesOnThenOff()
+    {
+        using var play = new Play();
+        using var server = new Server();
+        var lights = Play.Find<LightController>();
+        var lamps = new[] { "SpotLight1", "SpotLight2", "SpotLight3", "SpotLight4", "CeilingLight" };
+        server.Connect(play);
+        server.Command(play, "灯1开关", "灯2开关", "灯3开关", "灯4开关");
+        Assert.All(lamps, lamp => Assert.True(Lamp(lamp).enabled));
+        Assert.All(lamps.Take(4), lamp => Assert.Same(lights.lightOnMaterial, Slot(lamp, 0)));
+        Assert.Same(lights.lightOnMaterial, Slot("CeilingLight", 1));
+        foreach (var answer in new[] { "筒灯组1已开启", "筒灯组2已开启", "筒灯组34已开启", "吸顶灯已开启" }) Assert.Contains(answer, play.Log);
+
+        server.Command(play, "灯1开关", "灯2开关", "灯3开关", "灯4开关");
+        Assert.All(lamps, lamp => Assert.False(Lamp(lamp).enabled));
+        Assert.All(lamps.Take(4), lamp => Assert.Same(lights.lightOffMaterial, Slot(lamp, 0)));
+        Assert.Same(lights.lightOffMaterial, Slot("CeilingLight", 1));
+        foreach (var answer in new[] { "筒灯组1已关闭", "筒灯组2已关闭", "筒灯组34已关闭", "吸顶灯已关闭" }) Assert.Contains(answer, play.Log);
+    }
 
     [Fact]
     public void EachSpotGroupAnswersItsOwnState()
@@ -11,11 +34,9 @@ public class LightTests
         using var play = new Play();
         using var server = new Server();
         server.Connect(play);
-        server.Send(Data("灯1开关"), Data("灯2开关"));
-        Assert.True(play.Until(() => play.Log.Contains("[灯光] 筒灯组2已")));
+        server.Command(play, "灯1开关", "灯2开关");
         Assert.Contains("[灯光] 筒灯组2已开启", play.Log);
         Assert.DoesNotContain("筒灯组关闭", play.Log);
-        var spot2 = Play.Find<LightController>().downlightsMainParent.Find("SpotLight2");
-        Assert.True(spot2.gameObject.GetComponentInChildren<Light>(true).enabled);
+        Assert.True(Lamp("SpotLight2").enabled);
     }
 }

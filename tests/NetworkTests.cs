@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
@@ -9,7 +8,6 @@ public class NetworkTests
     const string Result = "{\"msg\":\"ipc_algorithm_result\"}";
     const string Handled = "📥 解析服务端指令: msg = ipc_algorithm_result";
 
-    static int Count(Play play, string text) => Regex.Matches(play.Log, Regex.Escape(text)).Count;
     static bool Connected => NetworkManager.Instance.IsConnected;
 
     [Fact]
@@ -39,7 +37,7 @@ public class NetworkTests
         play.Input("ip ", "click", "ip 300.1.2.3", "click", "ip 127.0.0.1", "port 0", "click", "port abc", "click");
         Assert.Contains("❌ IP地址不能为空！", play.Log);
         Assert.Contains("❌ 请输入合法的IPv4地址（例：127.0.0.1）！", play.Log);
-        Assert.Equal(2, Count(play, "❌ 端口号必须是1~65535的纯数字！"));
+        Assert.Equal(2, play.Count("❌ 端口号必须是1~65535的纯数字！"));
         Assert.DoesNotContain("正在连接服务端", play.Log);
 
         int port;
@@ -56,12 +54,12 @@ public class NetworkTests
         using var server = new Server();
         server.Connect(play);
         server.Send(Enumerable.Repeat(Result, 11).Append("{\"msg\":\"ipc_set_visible\",\"visible\":true}").ToArray());
-        Assert.True(SpinUntil(() => Count(play, "✅ 解析出完整IPC JSON") == 12));
-        Assert.Equal(0, Count(play, Handled));
+        Assert.True(SpinUntil(() => play.Count("✅ 解析出完整IPC JSON") == 12));
+        Assert.Equal(0, play.Count(Handled));
         play.Frames(1);
-        Assert.Equal(10, Count(play, Handled));
+        Assert.Equal(10, play.Count(Handled));
         play.Frames(1);
-        Assert.Equal(11, Count(play, Handled));
+        Assert.Equal(11, play.Count(Handled));
         Assert.True(play.Log.LastIndexOf(Handled) < play.Log.IndexOf("msg = ipc_set_visible"));
     }
 
@@ -75,9 +73,9 @@ public class NetworkTests
         server.Write(packet[..6]);
         Assert.True(play.Until(() => play.Log.Contains("📥 收到原始IPC数据(6字节)")));
         server.Write(packet[6..]);
-        Assert.True(play.Until(() => Count(play, Handled) == 1));
+        Assert.True(play.Until(() => play.Count(Handled) == 1));
         play.Frames(3);
-        Assert.Equal(1, Count(play, Handled));
+        Assert.Equal(1, play.Count(Handled));
     }
 
     [Fact]
@@ -87,8 +85,8 @@ public class NetworkTests
         using var server = new Server();
         server.Connect(play);
         server.Send("{\"msg\":\"ipc_set_visible\",\"visible\":true}", Result);
-        Assert.True(play.Until(() => Count(play, Handled) == 1));
-        Assert.Equal(1, Count(play, "📥 收到原始IPC数据"));
+        Assert.True(play.Until(() => play.Count(Handled) == 1));
+        Assert.Equal(1, play.Count("📥 收到原始IPC数据"));
         Assert.Contains("显示窗口", play.Log);
     }
 
@@ -113,7 +111,7 @@ public class NetworkTests
         server.Send("not json");
         Assert.True(play.Until(() => play.Log.Contains("❌ 解析服务端指令失败")));
         server.Send(Result);
-        Assert.True(play.Until(() => Count(play, Handled) == 1));
+        Assert.True(play.Until(() => play.Count(Handled) == 1));
         Assert.True(Connected);
     }
 

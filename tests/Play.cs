@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -21,6 +22,8 @@ public sealed class Play : IDisposable
     }
 
     public string Log { get { lock (Console.Out) return log.ToString(); } }
+
+    public int Count(string text) => Regex.Matches(Log, Regex.Escape(text)).Count;
 
     public static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
 

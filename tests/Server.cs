@@ -36,6 +36,14 @@ public sealed class Server : IDisposable
     // Every packet in one write.
     public void Send(params string[] jsons) => Write(jsons.SelectMany(Packet).ToArray());
 
+    // Device commands as the algorithm app sends them; returns once the player has carried them out.
+    public void Command(Play play, params string[] data)
+    {
+        int done = play.Count("⚙️ 执行IPC设备指令") + data.Length;
+        Send(data.Select(d => $"{{\"msg\":\"ipc_algorithm_test\",\"result_args\":{{\"data\":\"{d}\"}}}}").ToArray());
+        Xunit.Assert.True(play.Until(() => play.Count("⚙️ 执行IPC设备指令") == done));
+    }
+
     public void Write(byte[] bytes) => Stream.Write(bytes);
 
     public string Receive()

@@ -356,6 +356,7 @@ public class CurtainController : BaseDeviceController
     {
         Debug.Log($"[{deviceName}] 重置设备到初始状态");
         isCurtainOpen = true;  // 改为打开状态
+        currentNormalizedTime = OPEN_FRAME;
         isAnimPlaying = false; // 重置动画标记
         CancelInvoke(nameof(OnAnimationComplete)); // 取消定时器
 

@@ -303,6 +303,7 @@ public class LightController : BaseDeviceController
     {
         areSpotLightsOn = false;
         isCeilingLightOn = false;
+        isLight_1_On = isLight_2_On = isLight_3_On = false;
 
         foreach (GameObject spot in spotLightRoots)
         {
