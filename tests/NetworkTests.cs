@@ -19,7 +19,7 @@ public class NetworkTests
         server.Connect(play);
         Assert.Contains($"✅ TCP客户端连接成功！服务端地址：127.0.0.1:{server.Port}", play.Log);
         Assert.True(Connected);
-        Assert.NotEqual(Color.white, ui.ServerToggleBtn.image.color);
+        Assert.Equal(new Color(0f, 0.6f, 1f, 1f), ui.ServerToggleBtn.image.color);
         Assert.False(ui.IPInputField.interactable || ui.PortInputField.interactable);
 
         play.Frames(10);
