@@ -97,7 +97,8 @@ public static class Room
             case "click": if (Usable(ui.ServerToggleBtn)) ui.ServerToggleBtn.onClick.Invoke(); break;
             case "slide":
                 var slider = UnityEngine.Object.FindObjectOfType<TVController>().volumeSlider;
-                if (Usable(slider)) slider.value = float.Parse(text, CultureInfo.InvariantCulture);
+                if (!float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out float value)) Console.WriteLine($"unknown input: {line}");
+                else if (Usable(slider)) slider.value = value;
                 break;
             case "quit": Player.Quit(); return false;
             default:

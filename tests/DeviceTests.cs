@@ -146,6 +146,8 @@ public class DeviceTests
         Assert.Equal(0.3f, audio.volume, 4);
         Assert.Equal("30%", tv.volumeText.text);
         Assert.Contains("Slider调整音量到30%", play.Log);
+        play.Input("slide abc");
+        Assert.Contains("unknown input: slide abc", play.Log);
 
         play.Frames(125);
         play.Input("slide 0.8");
@@ -153,6 +155,18 @@ public class DeviceTests
         play.Input("slide 0.7");
         Assert.Equal(0.3f, audio.volume, 4);
         Assert.Equal(0.3f, tv.volumeSlider.value, 4);
+    }
+
+    [Fact]
+    public void VolumeUIRootMadeForATvWithoutOneIsAWorldSpaceCanvas()
+    {
+        using var play = new Play();
+        var tvObj = new GameObject("TV without a volume UI root");
+        tvObj.SetActive(false);
+        var tv = tvObj.AddComponent<TVController>();
+        tv.volumeSlider = new GameObject("Slider").AddComponent<UnityEngine.UI.Slider>();
+        tvObj.SetActive(true);
+        Assert.Equal(RenderMode.WorldSpace, tv.volumeSlider.transform.parent.GetComponent<Canvas>().renderMode);
     }
 
     static float CurtainTime() => Play.Find<CurtainController>().leftCurtainObj.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).normalizedTime;
@@ -192,6 +206,17 @@ public class DeviceTests
         Assert.Equal(t, CurtainTime());
         Route("curtain", "toggle_curtain_open");
         Assert.Contains($"开始打开动画：{1f - t}f → 0.5f", play.Log);
+    }
+
+    [Fact]
+    public void StopWhileStillKeepsTheFrameTheCurtainsStandAt()
+    {
+        using var play = new Play();
+        Route("curtain", "toggle_curtain_close");
+        play.Frames(40, 0.03f);
+        Route("curtain", "toggle_curtain_stop");
+        Route("curtain", "toggle_curtain_open");
+        Assert.Contains("开始打开动画：0f → 0.5f", play.Log);
     }
 
     [Fact]

@@ -193,6 +193,21 @@ public class NetworkTests
         Assert.True(Visible);
     }
 
+    [Fact]
+    public void ServerClosingDisconnectsOnThePlayerLoopAndRestoresTheWindow()
+    {
+        using var play = new Play();
+        using var server = new Server();
+        server.Connect(play);
+        int thread = 0;
+        NetworkManager.Instance.OnServerDisconnected += () => thread = Environment.CurrentManagedThreadId;
+        server.Dispose();
+        Assert.True(play.Until(() => !Connected));
+        Assert.Contains("ℹ️ 服务端主动断开连接", play.Log);
+        Assert.Equal(Environment.CurrentManagedThreadId, thread);
+        Assert.Contains("✅ [EXE程序] 窗口恢复完成", play.Log);
+    }
+
     static bool SpinUntil(Func<bool> done) => System.Threading.SpinWait.SpinUntil(done, 5000);
     static bool Visible => (User32.GetWindowLong(User32.GetForegroundWindow(), User32.GwlStyle) & 0x10000000) != 0;
 }

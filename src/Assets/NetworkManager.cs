@@ -44,7 +44,7 @@ public class NetworkManager : MonoBehaviour
     private static readonly IntPtr HWND_TOP = IntPtr.Zero;
     private const uint SWP_NOZORDER = 0x0004;
     private const uint SWP_NOACTIVATE = 0x0010;
-    private const int SW_SHOW = 9;
+    private const int SW_SHOW = 5;
     private const int SW_RESTORE = 9;
     #endregion
 
@@ -60,6 +60,7 @@ public class NetworkManager : MonoBehaviour
     private TcpClient tcpClient;
     private Thread clientThread;
     private NetworkStream networkStream;
+    private volatile bool receiveStopped = false; // 接收线程已退出，待主线程断开
     public string serverIP = "127.0.0.1";
     public int serverPort = 8000;
     public bool IsConnected {
@@ -147,6 +148,7 @@ public class NetworkManager : MonoBehaviour
     }
     void Update() {
         ProcessMsgQueue();
+        if (receiveStopped) { receiveStopped = false; DisconnectServer(); }
     }
     #endregion
 
@@ -189,10 +191,12 @@ public class NetworkManager : MonoBehaviour
         } catch (SocketException ex) {
             string netErr = $"网络连接失败: {ex.SocketErrorCode} - {ex.Message}";
             Debug.LogError($"❌ {netErr}");
+            tcpClient?.Close();
             return netErr;
         } catch (Exception e) {
             string err = "连接服务端失败: " + e.Message;
             Debug.LogError($"❌ {err}");
+            tcpClient?.Close();
             return err;
         }
     }
@@ -206,7 +210,7 @@ public class NetworkManager : MonoBehaviour
             if (tcpClient != null) { tcpClient.Close(); tcpClient = null; }
             clientThread = null;
             msgQueue.Clear();
-            ipcRecvBuffer.SetLength(0);
+            lock (ipcRecvBuffer) ipcRecvBuffer.SetLength(0);
             string disMsg = "ℹ️ TCP客户端已断开连接！";
             Debug.Log(disMsg);
             OnServerDisconnected?.Invoke();
@@ -258,8 +262,8 @@ public class NetworkManager : MonoBehaviour
                     Debug.LogWarning("网络流不可读");
                     break;
                 }
-                // 检查数据可用性
-                if (!networkStream.DataAvailable) {
+                // 检查数据可用性（可读却无数据：服务端已断开，交给下面的Read返回0）
+                if (!networkStream.DataAvailable && !tcpClient.Client.Poll(0, SelectMode.SelectRead)) {
                     Thread.Sleep(5);
                     continue;
                 }
@@ -290,13 +294,8 @@ public class NetworkManager : MonoBehaviour
             }
         }
         Debug.Log("📡 停止接收服务端数据");
-        if (IsConnected) {
-            try {
-                DisconnectServer();
-            } catch (Exception disconEx) {
-                Debug.LogError($"断开连接失败: {disconEx.Message}");
-            }
-        }
+        // 断开事件与窗口恢复调用Unity接口，须在主线程执行：交给Update断开
+        if (IsConnected) receiveStopped = true;
     }
 
     /// <summary>
@@ -384,7 +383,7 @@ public class NetworkManager : MonoBehaviour
         }
         try {
             IntPtr unityHwnd = new IntPtr(unityWindowHandle);
-            if (unityHwnd != IntPtr.Zero) {
+            if (unityHwnd != IntPtr.Zero && unityHwnd != (IntPtr)888888) {
                 ShowWindow(unityHwnd, visible ? SW_SHOW : 0);
                 Debug.Log($"✅ [EXE程序] 窗口状态切换成功 → {(visible ? "显示窗口" : "隐藏窗口")}");
             } else {

@@ -162,6 +162,7 @@ public class TVController : BaseDeviceController
         {
             Debug.LogWarning($"[{deviceName}] 未设置volumeUIRoot，自动创建TVVolumeUI");
             GameObject uiRoot = new GameObject("TVVolumeUI");
+            uiRoot.AddComponent<Canvas>().renderMode = RenderMode.WorldSpace; // UI组件须在画布下才能渲染
             uiRoot.transform.SetParent(transform);
             uiRoot.transform.localPosition = uiLocalOffset;
             uiRoot.transform.localScale = uiLocalScale;
@@ -483,22 +484,22 @@ public class TVController : BaseDeviceController
                     break;
                 case "next_channel":
                     NextChannel();
-                    success = true;
+                    success = isTVOn;
                     msg = $"切换到频道 {currentChannelIndex + 1}";
                     break;
                 case "prev_channel":
                     PrevChannel();
-                    success = true;
+                    success = isTVOn;
                     msg = $"切换到频道 {currentChannelIndex + 1}";
                     break;
                 case "volume_up":
                     VolumeUp();
-                    success = true;
+                    success = isTVOn;
                     msg = $"音量+{volumeStep*100}% → {Mathf.RoundToInt(currentVolume*100)}%";
                     break;
                 case "volume_down":
                     VolumeDown();
-                    success = true;
+                    success = isTVOn;
                     msg = $"音量-{volumeStep*100}% → {Mathf.RoundToInt(currentVolume*100)}%";
                     break;
                 case "get_status":

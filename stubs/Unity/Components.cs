@@ -12,7 +12,12 @@ namespace UnityEngine
         public static Camera current => null;
     }
 
-    public class Canvas : Behaviour { }
+    public enum RenderMode { ScreenSpaceOverlay, WorldSpace }
+
+    public class Canvas : Behaviour
+    {
+        public RenderMode renderMode;
+    }
 
     public class Light : Behaviour
     {

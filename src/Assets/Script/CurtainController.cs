@@ -179,6 +179,8 @@ public class CurtainController : BaseDeviceController
             case "toggle_curtain_stop":
                 isCurtainStop = true;
                 break;
+            default:
+                throw new System.ArgumentException("不支持的命令：" + cmd);
         }
 
         // --- 情况A：停止动画 ---
@@ -271,8 +273,8 @@ public class CurtainController : BaseDeviceController
 
         if (leftCurtainAnim != null)
         {
-            // 1. 记录实际进度
-            currentNormalizedTime = leftCurtainAnim.GetCurrentAnimatorStateInfo(0).normalizedTime;
+            // 1. 记录实际进度（已禁用的Animator不在播放，保留已记录的帧位）
+            if (leftCurtainAnim.enabled) currentNormalizedTime = leftCurtainAnim.GetCurrentAnimatorStateInfo(0).normalizedTime;
             // 2. 强制速度为0，停在当前帧
             leftCurtainAnim.speed = 0;
             leftCurtainAnim.enabled = false;
@@ -331,17 +333,18 @@ public class CurtainController : BaseDeviceController
 
         try
         {
-            // 执行窗帘动作
+            // 执行窗帘动作（动画播放中的开/关指令会被忽略）
+            bool ignored = isAnimPlaying;
             ToggleCurtains(cmd);
 
-            // 动作成功，根据当前状态返回提示
+            // 根据当前状态返回提示（被忽略的指令答error）
             if (cmd == "toggle_curtain_stop")
             {
                 SendResponse("success", "窗帘停止");
             }
             else
             {
-                SendResponse("success", isCurtainOpen ? "窗帘将打开" : "窗帘将关闭");
+                SendResponse(ignored ? "error" : "success", isCurtainOpen ? "窗帘将打开" : "窗帘将关闭");
             }
         }
         catch (System.Exception e)

@@ -136,8 +136,6 @@ public class LightController : BaseDeviceController
         }
 
         // 1. 状态切换逻辑
-        // 逻辑：如果想开，就 !false = true；如果想关，就 !true = false
-        areSpotLightsOn = !areSpotLightsOn;
         bool targetState = false;
 
         // 2. 分组状态切换
@@ -156,9 +154,11 @@ public class LightController : BaseDeviceController
             isLight_3_On = !isLight_3_On;
             targetState = isLight_3_On;
         }
+        // 任一分组开着，筒灯组即为开启
+        areSpotLightsOn = isLight_1_On || isLight_2_On || isLight_3_On;
 
         // 3. 遍历操作
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < spotLightRoots.Count; i++)
         {
             GameObject spot = spotLightRoots[i];
 

@@ -354,24 +354,28 @@ public class AirConditionerController : BaseDeviceController
                 // 指令1：空调开关切换
                 case "toggle_air_conditioner":
                     ToggleAirConditioner();
+                    isSuccess = fanBladesData.Count > 0;
                     msg = isAirConditionerOn ? "空调已开启" : "空调已关闭";
                     break;
 
                 // 指令2：运行模式切换
                 case "toggle_air_mode":
                     ToggleAirMode();
+                    isSuccess = isAirConditionerOn;
                     msg = $"当前模式：{currentMode}";
                     break;
 
                 // 指令3：温度上调
                 case "temp_up":
                     TemperatureAdd();
+                    isSuccess = isAirConditionerOn;
                     msg = $"温度：{currentTemperature}℃";
                     break;
 
                 // 指令4：温度下调
                 case "temp_down":
                     TemperatureReduce();
+                    isSuccess = isAirConditionerOn;
                     msg = $"温度：{currentTemperature}℃";
                     break;
 
