@@ -172,14 +172,13 @@ public class AirConditionerController : BaseDeviceController
         foreach (var blade in fanBladesData)
         {
             if (blade.trans == null) continue;
-            var editBlade = blade;
-            float targetX = isAirConditionerOn ? fanOpenTargetXAngle : editBlade.initEuler.x;
-            float currX = editBlade.trans.localEulerAngles.x;
+            float targetX = isAirConditionerOn ? fanOpenTargetXAngle : blade.initEuler.x;
+            float currX = blade.trans.localEulerAngles.x;
             float nextX = Mathf.LerpAngle(currX, targetX, smoothProgress);
-            editBlade.trans.localEulerAngles = new Vector3(
+            blade.trans.localEulerAngles = new Vector3(
                 nextX,
-                editBlade.trans.localEulerAngles.y,
-                editBlade.trans.localEulerAngles.z
+                blade.trans.localEulerAngles.y,
+                blade.trans.localEulerAngles.z
             );
         }
 
