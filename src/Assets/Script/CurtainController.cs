@@ -15,7 +15,7 @@ public class CurtainController : BaseDeviceController
 
     // 窗帘状态
     private bool isCurtainOpen = true;  // 默认打开
-    private float currentNormalizedTime = 0.5f;  // 当前动画进度 - 默认0.5f帧
+    private float currentNormalizedTime = OPEN_FRAME;  // 当前动画进度 - 默认0.5f帧
     // 关键帧定义
     private const float OPEN_FRAME = 0.5f;    // 窗帘打开的准确帧位
     private const float CLOSE_FRAME = 1f;     // 窗帘关闭的准确帧位
